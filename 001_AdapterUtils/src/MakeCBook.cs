@@ -1,0 +1,12 @@
+namespace AdapterUtils
+{
+	/// <summary>
+	/// Summary description for MakeCBook.
+	/// </summary>
+	public class MakeCBook
+	{
+		public MakeCBook()
+		{
+		}
+	}
+}
