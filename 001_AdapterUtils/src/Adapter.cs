@@ -157,10 +157,10 @@ namespace AdapterUtils
 			// boxed copies taken before the call.
 			DialogResult val = (DialogResult)mi.Invoke(adapter, args);
 
-			// These read the boxed locals, not args, so they hand back the values passed in.
-			selection = (int)sel;
-			activationMode = (int)am;
-			pictureFormat = (int)pict;
+			// Read back from args, so the values the adapter set are handed back.
+			selection = (int)args[0];
+			activationMode = (int)args[1];
+			pictureFormat = (int)args[2];
 
 			return val;
 		}

@@ -134,6 +134,34 @@ namespace EditAPI
             set { linewidth = value; }
         }
 
+        /// <summary>
+        /// The rectangle around the samples, recomputed after the samples change.
+        /// </summary>
+        public RectangleF Bounds
+        {
+            get
+            {
+                if (recalcNeeded)
+                {
+                    bounds = RectangleF.Empty;
+                    if (samples != null && samples.Length > 0)
+                    {
+                        float minX = samples[0].X, minY = samples[0].Y, maxX = samples[0].X, maxY = samples[0].Y;
+                        foreach (PointF p in samples)
+                        {
+                            minX = Math.Min(minX, p.X);
+                            minY = Math.Min(minY, p.Y);
+                            maxX = Math.Max(maxX, p.X);
+                            maxY = Math.Max(maxY, p.Y);
+                        }
+                        bounds = RectangleF.FromLTRB(minX, minY, maxX, maxY);
+                    }
+                    recalcNeeded = false;
+                }
+                return bounds;
+            }
+        }
+
         public PointF[] Samples
         {
             get { return samples; }
