@@ -4,9 +4,11 @@ using System.Drawing.Imaging;
 using System.IO;
 using AdapterUtils;
 using EditAPI;
+using ParseFile;
 
 /// <summary>
-/// Builds a small book, saves it as a book file and draws its first page and a thumbnail.
+/// Builds a small book, saves it as a book file and as a JOT ink file, and draws its first page
+/// and a thumbnail.
 /// Usage: BookExample.exe [output folder]
 /// </summary>
 class BookExample
@@ -43,6 +45,10 @@ class BookExample
 		string bookFile = Path.Combine(dir, "example.book");
 		book.Serialize(bookFile);
 		Console.WriteLine("Book file: " + bookFile + " (" + CBook.Deserialize(bookFile).Count + " pages)");
+
+		string jotFile = Path.Combine(dir, "example.jot");
+		new GenerateJOT().SaveFile(jotFile, book);
+		Console.WriteLine("JOT file: " + jotFile + " (" + new FileInfo(jotFile).Length + " bytes)");
 
 		PageRender render = PageRender.Instance();
 		render.UseAntiAlias = true;
