@@ -5,8 +5,6 @@ using EditAPI;
 using Microsoft.Win32;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// Small builders and scratch folders shared by the tests.
 /// </summary>

@@ -88,7 +88,7 @@ namespace PGCWatcher
 
 		private void InitializeComponent()
 		{
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(PGCWatcher.ProgressDialog));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(ProgressDialog));
 			this.ProgressBar = new System.Windows.Forms.ProgressBar();
 			this.StartBtn = new System.Windows.Forms.Button();
 			this.CloseBtn = new System.Windows.Forms.Button();
