@@ -75,7 +75,7 @@ static class Pgc
 	}
 
 	/// <summary>
-	/// Starts PGCWatcher.exe under Mono with its own home folder, so its registry (Mono keeps
+	/// Starts PGCWatcher (its launcher, which runs PGCWatcher.exe in Mono) with its own home folder, so its registry (Mono keeps
 	/// HKCU in ~/.mono/registry) holds only the values given, as values.xml files the README's way.
 	/// </summary>
 	public static Process Start(string home, string args, params string[] keyValues)
@@ -86,8 +86,8 @@ static class Pgc
 			Directory.CreateDirectory(dir);
 			File.WriteAllText(Path.Combine(dir, "values.xml"), "<values>" + keyValues[i + 1] + "</values>");
 		}
-		ProcessStartInfo psi = new ProcessStartInfo("mono", "PGCWatcher.exe " + args);
-		psi.WorkingDirectory = Path.GetDirectoryName(typeof(PGCWatcher.Common).Assembly.Location);
+		string bin = Path.GetDirectoryName(typeof(PGCWatcher.Common).Assembly.Location);
+		ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(bin, "PGCWatcher"), args);
 		psi.UseShellExecute = false;
 		psi.EnvironmentVariables["HOME"] = home;
 		psi.EnvironmentVariables["MONO_IOMAP"] = "all";

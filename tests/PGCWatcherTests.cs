@@ -290,4 +290,45 @@ public class PGCWatcherStartTests : IDisposable
 			p.Kill();
 		}
 	}
+
+	[Fact]
+	public void ASecondStartStopsReplacesOrLeavesTheFirst()
+	{
+		string watch = Path.Combine(home, "pen"), aside = Path.Combine(watch, "未処理PGC");
+		Directory.CreateDirectory(watch);
+		string settings = Pgc.Int("Enable", 1) + Pgc.Str("WatchingDir", watch);
+		Func<string, Process> start = args => Pgc.Start(home, args, Pgc.Watcher, settings);
+		Func<string, bool> watching = file =>
+		{
+			File.WriteAllText(Path.Combine(watch, file), "not a pen file");
+			return Pgc.WaitFor(() => File.Exists(Path.Combine(aside, file)), 20);
+		};
+
+		Process first = start("");
+		Process replacing = null;
+		try
+		{
+			Assert.True(watching("1.pgc"));
+			Assert.True(start("").WaitForExit(20000));      // no argument: ends, the first runs on
+			Assert.False(first.HasExited);
+			Assert.True(start("-q").WaitForExit(20000));    // -q: stops the first and ends
+			Assert.True(first.WaitForExit(10000));
+
+			first = start("");
+			Assert.True(watching("2.pgc"));
+			replacing = start("-f");                        // -f: stops the first and takes its place
+			Assert.True(first.WaitForExit(20000));
+			Assert.True(watching("3.pgc"));
+			Assert.False(replacing.HasExited);
+			replacing.Kill();
+			replacing.WaitForExit();
+
+			Assert.True(start("-q").WaitForExit(20000));    // -q with none running: ends
+		}
+		finally
+		{
+			if (!first.HasExited) first.Kill();
+			if (replacing != null && !replacing.HasExited) replacing.Kill();
+		}
+	}
 }
