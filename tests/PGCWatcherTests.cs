@@ -29,7 +29,9 @@ public class PGCDecoderTests : IDisposable
 
 		string outDir = Make.Folder();
 		pgc.SeparateByCategory(outDir);
-		Assert.Equal(new[] { "pen_0.pgc", "pen_1.pgc", "pen_2.pgc" }, Array.ConvertAll(Directory.GetFiles(outDir), Path.GetFileName).OrderBy());
+		string[] split = Array.ConvertAll(Directory.GetFiles(outDir), Path.GetFileName);
+		Array.Sort(split, StringComparer.Ordinal);
+		Assert.Equal(new[] { "pen_0.pgc", "pen_1.pgc", "pen_2.pgc" }, split);
 		Assert.Equal(new[] { "99.1.1.1" }, Pgc.Addresses(Path.Combine(outDir, "pen_0.pgc")));
 		Assert.Equal(new[] { "11.22.33.5", "11.22.33.6" }, Pgc.Addresses(Path.Combine(outDir, "pen_1.pgc")));
 		Assert.Equal(new[] { "11.22.40.1" }, Pgc.Addresses(Path.Combine(outDir, "pen_2.pgc")));
@@ -47,30 +49,19 @@ public class PGCDecoderTests : IDisposable
 		Assert.True(empty.IsValidPgc);
 		Assert.True(empty.NoPage);
 
-		byte[] good = File.ReadAllBytes(file);
+		byte[] trailing = File.ReadAllBytes(file);
+		Array.Resize(ref trailing, trailing.Length + 1);   // a byte after the last page
+		File.WriteAllBytes(file, trailing);
+		Assert.False(new PGCDecoder(file, new Common()).IsValidPgc);
 		File.WriteAllBytes(file, new byte[] { (byte)'P', (byte)'N', (byte)'G', 0, 0, 0 });
 		Assert.False(new PGCDecoder(file, new Common()).IsValidPgc);
-		File.WriteAllBytes(file, Concat(good, new byte[] { 0 }));
-		Assert.False(new PGCDecoder(file, new Common()).IsValidPgc);
 		Pgc.Write(file, "PEN-1,VENDOR", "1.2.3.4");
-		byte[] onePage = File.ReadAllBytes(file);
-		File.WriteAllBytes(file, Concat(onePage, new byte[0], 2));
+		byte[] truncated = File.ReadAllBytes(file);
+		Array.Resize(ref truncated, truncated.Length - 2);  // the page's data cut short
+		File.WriteAllBytes(file, truncated);
 		Assert.False(new PGCDecoder(file, new Common()).IsValidPgc);
 		Assert.False(new PGCDecoder(Path.Combine(dir, "missing.pgc"), new Common()).IsValidPgc);
 	}
-
-	static byte[] Concat(byte[] a, byte[] b, int cut = 0)
-	{
-		byte[] r = new byte[a.Length - cut + b.Length];
-		Array.Copy(a, r, a.Length - cut);
-		b.CopyTo(r, a.Length - cut);
-		return r;
-	}
-}
-
-static class Sorting
-{
-	public static string[] OrderBy(this string[] a) { Array.Sort(a, StringComparer.Ordinal); return a; }
 }
 
 public class CommonTests : IDisposable

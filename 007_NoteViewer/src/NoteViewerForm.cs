@@ -92,7 +92,7 @@ namespace NoteViewer
 			}
 		}
 
-		public bool Shown
+		public bool ShowsWindow
 		{
 			get { return !hidden; }
 		}
@@ -147,7 +147,7 @@ namespace NoteViewer
 
 		public void Ping(out bool visible)
 		{
-			visible = form.Shown;
+			visible = form.ShowsWindow;
 		}
 
 		void IDataReceiver.Notify(String service, Object data)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace ParseFile
 {
@@ -67,20 +68,21 @@ namespace ParseFile
 
 		private static byte[] DecodeTree(int[] order)
 		{
-			byte[] tree = new byte[2 + 16 + 2 + 16 + 2 + 224 + 1];
-			int index = 0;
+			MemoryStream tree = new MemoryStream();
 			for (int rank = 0; rank < 256; rank++)
 			{
 				if (rank == 0 || LengthOfRank(rank) != LengthOfRank(rank - 1))
 				{
-					int count = (rank == 0) ? 16 : (rank == 16 ? 16 : 224);
-					tree[index++] = (byte)LengthOfRank(rank);
-					tree[index++] = (byte)(count - 1);
+					int count = 0;
+					while (rank + count < 256 && LengthOfRank(rank + count) == LengthOfRank(rank))
+						count++;
+					tree.WriteByte((byte)LengthOfRank(rank));
+					tree.WriteByte((byte)(count - 1));
 				}
-				tree[index++] = (byte)order[rank];
+				tree.WriteByte((byte)order[rank]);
 			}
-			tree[index] = 0;
-			return tree;
+			tree.WriteByte(0);
+			return tree.ToArray();
 		}
 
 		public static byte[] headerEncodeTree() { return plainEncode; }
