@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PGCWatcher;
@@ -272,6 +273,7 @@ public class PGCWatcherStartTests : IDisposable
 		try
 		{
 			Assert.True(Pgc.WaitFor(() => File.Exists(Path.Combine(watch, "未処理PGC", "before.pgc")), 20));
+			Thread.Sleep(2000);   // the watcher starts only after the files already there are set aside
 			File.WriteAllText(Path.Combine(watch, "dropped.pgc"), "not a pen file");
 			Assert.True(Pgc.WaitFor(() => File.Exists(Path.Combine(watch, "未処理PGC", "dropped.pgc")), 20));
 			Assert.False(p.HasExited);
