@@ -76,7 +76,8 @@ static class Pgc
 
 	/// <summary>
 	/// Starts PGCWatcher (its launcher, which runs PGCWatcher.exe in Mono) with its own home folder, so its registry (Mono keeps
-	/// HKCU in ~/.mono/registry) holds only the values given, as values.xml files the README's way.
+	/// HKCU in ~/.mono/registry) holds only the values given, as values.xml files the README's way;
+	/// its logs and temporary files (TMPDIR) go there too.
 	/// </summary>
 	public static Process Start(string home, string args, params string[] keyValues)
 	{
@@ -90,9 +91,17 @@ static class Pgc
 		ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(bin, "PGCWatcher"), args);
 		psi.UseShellExecute = false;
 		psi.EnvironmentVariables["HOME"] = home;
+		psi.EnvironmentVariables["TMPDIR"] = home;
 		psi.EnvironmentVariables["MONO_IOMAP"] = "all";
 		psi.EnvironmentVariables["MONO_MANAGED_WATCHER"] = "1";
 		return Process.Start(psi);
+	}
+
+	/// <summary>Waits until a watcher started with LogMode 1 logs, in its TMPDIR, that it watches the folder.</summary>
+	public static bool Watching(string home)
+	{
+		string log = Path.Combine(home, "PGCWatcherDebug.log");
+		return WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("PGCBox OFF."), 20);
 	}
 
 	public static string Int(string name, int value) { return "<value name=\"" + name + "\" type=\"int\">" + value + "</value>"; }

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PGCWatcher;
@@ -269,11 +268,11 @@ public class PGCWatcherStartTests : IDisposable
 		string watch = Path.Combine(home, "pen");
 		Directory.CreateDirectory(watch);
 		File.WriteAllText(Path.Combine(watch, "before.pgc"), "already there");
-		Process p = Pgc.Start(home, "", Pgc.Watcher, Pgc.Int("Enable", 1) + Pgc.Str("WatchingDir", watch));
+		Process p = Pgc.Start(home, "", Pgc.Watcher, Pgc.Int("Enable", 1) + Pgc.Int("LogMode", 1) + Pgc.Str("WatchingDir", watch));
 		try
 		{
 			Assert.True(Pgc.WaitFor(() => File.Exists(Path.Combine(watch, "未処理PGC", "before.pgc")), 20));
-			Thread.Sleep(2000);   // the watcher starts only after the files already there are set aside
+			Assert.True(Pgc.Watching(home));   // the watcher starts only after the files already there are set aside
 			File.WriteAllText(Path.Combine(watch, "dropped.pgc"), "not a pen file");
 			Assert.True(Pgc.WaitFor(() => File.Exists(Path.Combine(watch, "未処理PGC", "dropped.pgc")), 20));
 			Assert.False(p.HasExited);
@@ -289,10 +288,15 @@ public class PGCWatcherStartTests : IDisposable
 	{
 		string watch = Path.Combine(home, "pen"), aside = Path.Combine(watch, "未処理PGC");
 		Directory.CreateDirectory(watch);
-		string settings = Pgc.Int("Enable", 1) + Pgc.Str("WatchingDir", watch);
-		Func<string, Process> start = args => Pgc.Start(home, args, Pgc.Watcher, settings);
+		string settings = Pgc.Int("Enable", 1) + Pgc.Int("LogMode", 1) + Pgc.Str("WatchingDir", watch);
+		Func<string, Process> start = args =>
+		{
+			File.Delete(Path.Combine(home, "PGCWatcherDebug.log"));   // so the log tells of this start only
+			return Pgc.Start(home, args, Pgc.Watcher, settings);
+		};
 		Func<string, bool> watching = file =>
 		{
+			Assert.True(Pgc.Watching(home));
 			File.WriteAllText(Path.Combine(watch, file), "not a pen file");
 			return Pgc.WaitFor(() => File.Exists(Path.Combine(aside, file)), 20);
 		};
