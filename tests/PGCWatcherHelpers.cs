@@ -77,10 +77,11 @@ static class Pgc
 	/// <summary>
 	/// Starts PGCWatcher (its launcher, which runs PGCWatcher.exe in Mono) with its own home folder, so its registry (Mono keeps
 	/// HKCU in ~/.mono/registry) holds only the values given, as values.xml files the README's way;
-	/// its logs and temporary files (TMPDIR) go there too.
+	/// its logs and temporary files (TMPDIR) go there too, the debug log begun anew.
 	/// </summary>
 	public static Process Start(string home, string args, params string[] keyValues)
 	{
+		File.Delete(DebugLog(home));
 		for (int i = 0; i < keyValues.Length; i += 2)
 		{
 			string dir = Path.Combine(home, ".mono/registry/CurrentUser/" + keyValues[i].Replace('\\', '/').ToLowerInvariant());
@@ -100,9 +101,11 @@ static class Pgc
 	/// <summary>Waits until a watcher started with LogMode 1 logs, in its TMPDIR, that it watches the folder.</summary>
 	public static bool Watching(string home)
 	{
-		string log = Path.Combine(home, "PGCWatcherDebug.log");
+		string log = DebugLog(home);
 		return WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("PGCBox OFF."), 20);
 	}
+
+	static string DebugLog(string home) { return Path.Combine(home, "PGCWatcherDebug.log"); }
 
 	public static string Int(string name, int value) { return "<value name=\"" + name + "\" type=\"int\">" + value + "</value>"; }
 	public static string Str(string name, string value) { return "<value name=\"" + name + "\" type=\"string\">" + value + "</value>"; }

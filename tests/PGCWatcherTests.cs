@@ -289,11 +289,7 @@ public class PGCWatcherStartTests : IDisposable
 		string watch = Path.Combine(home, "pen"), aside = Path.Combine(watch, "未処理PGC");
 		Directory.CreateDirectory(watch);
 		string settings = Pgc.Int("Enable", 1) + Pgc.Int("LogMode", 1) + Pgc.Str("WatchingDir", watch);
-		Func<string, Process> start = args =>
-		{
-			File.Delete(Path.Combine(home, "PGCWatcherDebug.log"));   // so the log tells of this start only
-			return Pgc.Start(home, args, Pgc.Watcher, settings);
-		};
+		Func<string, Process> start = args => Pgc.Start(home, args, Pgc.Watcher, settings);
 		Func<string, bool> watching = file =>
 		{
 			Assert.True(Pgc.Watching(home));
