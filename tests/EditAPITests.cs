@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
@@ -72,15 +73,18 @@ public class EditAPITests
 	public void BookFileRoundTripsAndRefusesForeignTypes()
 	{
 		CBook book = new CBook();
-		book.SetAllAttrs("title,Notes;owner,me;");
+		book.SetAllAttrs("title,Notes, vol. 2;owner,me;draft;");
 		book.AddPage(Make.Page("1.2.3.4", Make.Stroke(1, 1, 2, 30, 40)));
 		string file = Path.GetTempFileName();
 		book.Serialize(file);
 
 		CBook back = CBook.Deserialize(file);
-		Assert.Equal("Notes", back.GetAttribute("title"));
+		Assert.Equal("Notes, vol. 2", back.GetAttribute("title"));
+		Assert.Equal("", back.GetAttribute("draft"));
 		Assert.Contains("owner,me;", back.GetAllAttrs());
 		Assert.Equal(new PointF(30, 40), back.GetPage(0).GetStroke(0).Samples[1]);
+		// the stroke read back equals the one written, in a hashed set too
+		Assert.Contains(Make.Stroke(1, 1, 2, 30, 40), new HashSet<CStroke> { back.GetPage(0).GetStroke(0) });
 		Assert.Equal(1.0, back.GetPage(0).GetStroke(0).Time);
 
 		CBook clone = book.Clone();

@@ -77,9 +77,11 @@ namespace EditAPI
 			foreach (string oneAttr in parts)
 			{
 				char[] track2 = new char[] {','};
-				string[] attrs = oneAttr.Split (track2);
+				// Split at the first comma alone, so a value keeps its own commas; an entry
+				// without a comma gets an empty value.
+				string[] attrs = oneAttr.Split (track2, 2);
 				if (attrs[0] != String.Empty)
-					AddAttribute (attrs[0], attrs[1]);
+					AddAttribute (attrs[0], attrs.Length > 1 ? attrs[1] : String.Empty);
 			}
 		}
 	}

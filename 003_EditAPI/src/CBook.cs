@@ -190,11 +190,17 @@ namespace EditAPI
 		public void Serialize (string fileName)
 		{
 			Stream stream = File.Open (fileName, FileMode.Create);
-			BinaryFormatter bformatter = new BinaryFormatter();
+			try
+			{
+				BinaryFormatter bformatter = new BinaryFormatter();
 		
-			bformatter.Serialize(stream, this);
-			stream.Close();
-			stream = null;
+				bformatter.Serialize(stream, this);
+			}
+			finally
+			{
+				stream.Close();
+				stream = null;
+			}
 		}
 
 		/**
@@ -441,9 +447,10 @@ namespace EditAPI
 			
 				int upsidedown = newPage.RotatePos;
 			
-				// copy strokes
-				foreach (CStroke stroke in page)
+				// copy strokes, so that rotating them leaves the source book as it is
+				foreach (CStroke pageStroke in page)
 				{
+					CStroke stroke = pageStroke.Clone();
 					// first need to rotate all strokes to destination page orientation
 					if (upsidedown > 0)
 					{

@@ -195,6 +195,8 @@ namespace EditAPI
 		public void RemoveStroke (CStroke stroke)
 		{
 			int index = strokes.IndexOf (stroke);
+			// check that stroke exists
+			if (index == -1) return;
 			CStroke removedStroke = (CStroke)strokes[index];
 			strokes.Remove (stroke);
 		

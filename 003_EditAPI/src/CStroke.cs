@@ -58,7 +58,8 @@ namespace EditAPI
         }
         public override int GetHashCode()
         {
-            return samples.GetHashCode();
+            // Equal strokes share their start time, so it gives equal strokes equal hash codes.
+            return Time.GetHashCode();
         }
 
         /// <summary>
