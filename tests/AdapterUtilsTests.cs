@@ -112,6 +112,12 @@ public class PageRenderTests
 		Bitmap dimmed = PageRender.Instance().CreateBMP(page);
 		Assert.Equal(new Size(104, 134), dimmed.Size);
 		Assert.Equal(Color.LightGray.ToArgb(), dimmed.GetPixel(52, 2).ToArgb());
+
+		// a wide stroke's dots at its samples are dimmed too: here the last one, drawn over the line
+		CStroke wide = Make.Stroke(3, 10, 20, 110, 20);
+		wide.LineWidth = 5;
+		Bitmap dimmedWide = PageRender.Instance().CreateBMP(Make.Page("1.1.1.1", wide));
+		Assert.Equal(Color.LightGray.ToArgb(), dimmedWide.GetPixel(102, 2).ToArgb());
 	}
 
 	[Fact]

@@ -238,6 +238,7 @@ namespace AdapterUtils
 				// 1 is dimmed.
 				Bitmap bmp=new Bitmap(1,1,System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
 				unselPal = bmp.Palette;
+				bmp.Dispose();
 				int n = unselPal.Entries.Length;
 				for(int i=0; i<n;i++)
 				{
@@ -319,9 +320,9 @@ namespace AdapterUtils
 			Bitmap map = new Bitmap(width, height);
 			if(transparent == false) 
 			{	
-				// The Graphics object is not disposed here.
 				Graphics g = Graphics.FromImage(map);
 				g.Clear(Color.White);
+				g.Dispose();
 			}
 			return map;
 		}
@@ -346,9 +347,9 @@ namespace AdapterUtils
 			float yScale = (float)size.Height/(float)page.Size.Height;
 			
 			float scale = Math.Min(xScale,yScale);
-			// A scale above 1 means the page is smaller than the target; inverting it shrinks the
-			// page instead, so 2 becomes 0.5 and the drawing never grows.
-			if(scale>1) scale = 1/scale;
+			// A scale above 1 means the page is smaller than the target; it is capped at 1, so the
+			// drawing never grows.
+			if(scale>1) scale = 1;
 			Bitmap oldBmp = CreateBMP(page,(float)scale,PageRender.DrawStyle.Normal,false);
 			Bitmap newBmp = new Bitmap(size.Width, size.Height);
 			Graphics g = Graphics.FromImage(newBmp);
@@ -378,6 +379,8 @@ namespace AdapterUtils
 			folderline[5].Y=yOffset;
 			// The six points close the outline back at the top left corner.
 			g.DrawLines(Pens.Black, folderline);
+			g.Dispose();
+			oldBmp.Dispose();
 
 			UseAntiAlias=antiAlias;
 			UseForce=useForce;
@@ -408,9 +411,8 @@ namespace AdapterUtils
 		/// <returns></returns>
 		public Bitmap CreateBMP(CPage page, float scale, PageRender.DrawStyle style, bool transparent)
 		{
-			// The style argument is not passed on; this overload always draws Normal, and the
-			// empty bounds make the full page be drawn.
-			return CreateBMP(page, scale, PageRender.DrawStyle.Normal, new RectangleF(0, 0 ,0, 0), transparent);			
+			// The empty bounds make the full page be drawn.
+			return CreateBMP(page, scale, style, new RectangleF(0, 0 ,0, 0), transparent);			
 		}
 
 		/// <summary>
@@ -450,6 +452,7 @@ namespace AdapterUtils
 			{
 				DrawStroke(g,stroke,style);
 			}
+			g.Dispose();
 			return map;
 		}
 
@@ -489,9 +492,9 @@ namespace AdapterUtils
 				pen = GetPen(style, stroke.Color, stroke.LineWidth);
 				if(stroke.Samples.Length>1) 
 				{
-					SolidBrush brush = new SolidBrush(stroke.Color);
+					SolidBrush brush = new SolidBrush(style == PageRender.DrawStyle.Dimmed ? dimmedColor : stroke.Color);
 					// The round dots at each sample fill the gaps between segments of a wide pen;
-					// the brush uses the stroke color, so it is not dimmed with the pen.
+					// the brush is dimmed with the pen.
 					int size = stroke.LineWidth-1;
 					g.FillEllipse(brush, stroke.Samples[0].X-size/2, stroke.Samples[0].Y-size/2, size, size);
 					for(int i = 0; i<stroke.Samples.Length-1; i++) 
@@ -499,6 +502,7 @@ namespace AdapterUtils
 						g.DrawLine(pen,stroke.Samples[i],stroke.Samples[i+1]);
 						g.FillEllipse(brush, stroke.Samples[i+1].X-size/2, stroke.Samples[i+1].Y-size/2, size, size);
 					}
+					brush.Dispose();
 				}
 				else 
 				{
