@@ -125,7 +125,8 @@ public class PGCPostBoxTests : IDisposable
 	{
 		Pgc.Set(Box, "BoxURL", boxUrl);
 		Pgc.Set(Box, "UserID", user);
-		Pgc.Set(Box, "Password", new DPTool.SymmetricEncrypt().EncryptDataForCom("secret"));
+		// a password with the characters that a form body escapes
+		Pgc.Set(Box, "Password", new DPTool.SymmetricEncrypt().EncryptDataForCom("s&c=r+t"));
 		Pgc.Set(Box, "Active", 1);
 		return new PGCBox(new Common());
 	}
@@ -141,14 +142,18 @@ public class PGCPostBoxTests : IDisposable
 	[Fact]
 	public void DownloadsEachFileOfTheMailboxOnceOldestFirst()
 	{
-		string dir = UserBox("alice", "secret");
+		string dir = UserBox("alice", "s&c=r+t");
 		Pgc.Write(Path.Combine(dir, "second.pgc"), "PEN-1,VENDOR", "2.2.2.2");
 		Pgc.Write(Path.Combine(dir, "first.pgc"), "PEN-1,VENDOR", "1.1.1.1");
 		File.SetLastWriteTimeUtc(Path.Combine(dir, "first.pgc"), DateTime.UtcNow.AddMinutes(-1));
 
 		PGCBox box = MailBox(url + "/box", "alice");
 		Assert.True(box.Active);
-		box.DownloadPGC();
+		using (MessageBoxes boxes = new MessageBoxes())
+		{
+			box.DownloadPGC();
+			Assert.Empty(boxes.Shown);
+		}
 		string[] got = Directory.GetFiles(watch, "*.pgc");
 		Array.Sort(got, StringComparer.Ordinal);
 		Assert.Equal(2, got.Length);

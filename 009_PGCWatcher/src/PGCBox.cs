@@ -72,13 +72,11 @@ namespace PGCWatcher
 					// POSTデータの作成・PGC取得 Ver2.1.2.0から
 					string postDataStr = 
 						"mode=download" +
-						"&user=" + this.BoxUserID +
-						"&pass=" + this.BoxPassword +
-						"&public=" + this.PublicBox;
+						"&user=" + Uri.EscapeDataString(this.BoxUserID) +
+						"&pass=" + Uri.EscapeDataString(this.BoxPassword) +
+						"&public=" + Uri.EscapeDataString(this.PublicBox);
 
-					// Values are joined without URL encoding, and ASCII encoding turns non-ASCII
-					// characters into '?'. The body therefore matches the stored values only when
-					// they are ASCII and contain no '&' or '='.
+					// The values are URL encoded (UTF-8), so the body is plain ASCII.
 					byte[] postData = Encoding.ASCII.GetBytes(postDataStr);
 
 					/////////////////////////////////////////////////
@@ -103,9 +101,10 @@ namespace PGCWatcher
 
 					/////////////////////////////////////////////////
 					// POSTデータの送信
-					Stream reqStream = req.GetRequestStream();
-					reqStream.Write(postData, 0, postData.Length);
-					reqStream.Close();
+					using (Stream reqStream = req.GetRequestStream())
+					{
+						reqStream.Write(postData, 0, postData.Length);
+					}
 
 					/////////////////////////////////////////////////
 					// HttpWebResponseの取得
@@ -131,6 +130,10 @@ namespace PGCWatcher
 						reqHdrStream.CopyTo(responseStream);
 						responseBuffer = responseStream.ToArray();
 					}
+					// The body is read whole, so the response is done with before the file is
+					// written or a message shown.
+					reqHdrStream.Close();
+					res.Close();
 
 					// ヘッダを読み込む
 					string httpHeaderStr = whc["PGC_MODE"];
@@ -157,11 +160,11 @@ namespace PGCWatcher
 						string fileName = common.WatchDir + DateTime.Now.Ticks.ToString()
 											+ "_" + Path.GetFileNameWithoutExtension(pgcName) + ".pgc";
 						// 作成するのはローカルファイル
-						FileStream db = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-								
-						// ファイルに書き込む
-						db.Write(responseBuffer, 0, responseBuffer.Length);
-						db.Close();
+						using (FileStream db = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+						{
+							// ファイルに書き込む
+							db.Write(responseBuffer, 0, responseBuffer.Length);
+						}
 																			
 						common.DebugOutput("PGCBox:DownloadPGC:Download ok. file name = " + fileName) ;
 						// 次のPGCを取得する
@@ -204,11 +207,6 @@ namespace PGCWatcher
 							endFlag = true;
 						}
 					}// end if if ( httpHeaderStr == null )
-
-					// These streams are closed only on the normal path, because an exception jumps
-					// past them.
-					reqHdrStream.Close();
-					res.Close();
 
 				} while(!endFlag);
 
@@ -255,6 +253,7 @@ namespace PGCWatcher
 			// overrides a machine-wide Active = 1.
 			Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(this.boxSubKey);
 			regkey.SetValue("Active",0);
+			regkey.Close();
 			common.DebugOutput("DeactivatePGCBox.");
 		}
 

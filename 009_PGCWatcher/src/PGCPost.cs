@@ -32,9 +32,9 @@ namespace PGCWatcher {
                 webreq.ContentType   = "application/octet-stream";
                 webreq.ContentLength = buf.Length;
 
-                Stream stm = webreq.GetRequestStream();
-                stm.Write(buf, 0, buf.Length);
-                stm.Close();
+                using (Stream stm = webreq.GetRequestStream()) {
+                    stm.Write(buf, 0, buf.Length);
+                }
 
                 WebResponse webres     = webreq.GetResponse();
                 Stream      resStream  = webres.GetResponseStream();

@@ -543,18 +543,18 @@ namespace PGCWatcher
 				return 0;
 			}
 
-			PgcHandlerClass pgcHandlerClass = new PgcHandlerClass();
 			IDataHandler dataHandler;
 
 			bool isCOMError = false;
 			bool isPADNotFound = false;
 			int errorCode = 0;
 
-			// An IOException waits 1 s and retries, up to 10 attempts. A COMException or any other
-			// exception sets errorCode to 10 and ends the loop at once. Either way the result is
-			// 9.
+			// An IOException waits 1 s and retries, up to 10 attempts, each with a new handler since
+			// the finally below releases it. A COMException or any other exception sets errorCode
+			// to 10 and ends the loop at once. Either way the result is 9.
 			do
 			{
+				PgcHandlerClass pgcHandlerClass = new PgcHandlerClass();
 				try
 				{
 					System.IO.FileStream fs = new System.IO.FileStream(pgcPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
@@ -573,6 +573,7 @@ namespace PGCWatcher
 					if(dataHandler.Subscribers.Count == 0)
 					{
 						common.DebugOutput("Subscribers.Count = 0");
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(dataHandler);
 		
 						if(isPADNotFound == false)
 						{
@@ -665,7 +666,11 @@ namespace PGCWatcher
 
 						Marshal.ReleaseComObject(subscribers);
 					}
-					else return 7;
+					else
+					{
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(dataHandler);
+						return 7;
+					}
 
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(dataHandler);
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(pgcHandlerClass);
