@@ -21,9 +21,11 @@ namespace PublishSubscribe
 
         public void Publish(NotifyObject o)
         {
-            // The field is null with no listeners, so publishing then does nothing.
-            if (SubscriptionEvent != null)
-                SubscriptionEvent(this,o);
+            // The field is null with no listeners, so publishing then does nothing. It is read
+            // once, so a listener signing off meanwhile cannot null it between test and call.
+            SubscriptionEventHandler handler = SubscriptionEvent;
+            if (handler != null)
+                handler(this,o);
         }
 
     }
