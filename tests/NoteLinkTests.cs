@@ -112,11 +112,13 @@ public class NoteLinkTests : IDisposable
 		Assert.Equal("1.1.1.1", CBook.Deserialize(Assert.Single(Kept())).GetPage(0).Id);
 		Assert.True(Pgc.WaitFor(() => !new NoteLink.NoteLink().Ping(out visible), 10));   // the hidden viewer closed
 
-		using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Norverix\Adapters")) k.SetValue("ShowDNVWhenLocalSyncDone", 1);
+		// without the setting the viewer is shown, and the setting is written with that default
+		using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Norverix\Adapters")) k.DeleteValue("ShowDNVWhenLocalSyncDone");
 		link.Notify(link.Category, Book("2.2.2.2"));
 		Assert.Equal(2, Kept().Length);
 		Assert.True(new NoteLink.NoteLink().Ping(out visible));
 		Assert.True(visible);
+		using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Norverix\Adapters")) Assert.Equal(1, k.GetValue("ShowDNVWhenLocalSyncDone"));
 
 		// a second notification reaches the running viewer
 		link.Notify(link.Category, Book("3.3.3.3"));

@@ -277,7 +277,8 @@ namespace NoteLink
             try
             {
                 RegistryKey rk = Registry.CurrentUser;                
-                RegistryKey sk = rk.OpenSubKey("SOFTWARE\\Norverix\\Adapters");
+                // Opened writable, so that a missing value can be written back.
+                RegistryKey sk = rk.OpenSubKey("SOFTWARE\\Norverix\\Adapters", true);
                 
                 Object val = sk.GetValue("ShowDNVWhenLocalSyncDone");
                 if (null == val)
@@ -285,6 +286,7 @@ namespace NoteLink
                     sk.SetValue("ShowDNVWhenLocalSyncDone", 1);
                     val = 1;
                 }
+                sk.Close();
                 // A missing value is written back as 1, so the default is to show the viewer. A
                 // value that is not an int throws on the cast and, like a missing key, falls
                 // through to returning true.
@@ -350,6 +352,7 @@ namespace NoteLink
                     regRK = Registry.LocalMachine;	
                     regSK = regRK.OpenSubKey("SOFTWARE\\Norverix\\NoteViewer");
                     noteViewerPath = (string)(regSK.GetValue("path", noteViewerPath));
+                    regSK.Close();
                 }
                 catch(Exception e) 
                 {	        
@@ -379,6 +382,7 @@ namespace NoteLink
                 // remoting endpoint is up, which is why the sleep and ping loop follow.
                 bool waitSuccess = proc.WaitForInputIdle();
                 Trace.WriteLine("   WaitForInputIdle: " + waitSuccess.ToString());
+                proc.Close();
         
                 Trace.WriteLine("   Wait 5 sec"); 
                 Thread.Sleep(5000); 
@@ -429,6 +433,7 @@ namespace NoteLink
                         }
                     }
                 }
+                nk.Close();
 
             }
             catch(Exception e)
@@ -455,6 +460,7 @@ namespace NoteLink
                 // A missing key or value makes nk or the value null, so the cast throws and
                 // logging stays off.
                 int fileloglevel = (int)nk.GetValue("fileloglevel");
+                nk.Close();
                 if (fileloglevel != 0)
                     return true;
             }
@@ -476,6 +482,7 @@ namespace NoteLink
                     RegistryKey rk = Registry.CurrentUser;
                     RegistryKey nk = rk.OpenSubKey("SOFTWARE\\Norverix\\NoteViewer\\Debug");
                     string rf = (string)nk.GetValue("filelogfolder");
+                    nk.Close();
                     // Falls back to the temp folder when the configured folder is missing, empty
                     // or does not exist.
                     if (System.IO.Directory.Exists(rf))
@@ -535,6 +542,7 @@ namespace NoteLink
                     // The port is read from HKLM on non-NT platforms only; 55444 is kept when the
                     // key or value is missing.
                     port = (int)(regSK.GetValue("port", 55444));
+                    regSK.Close();
                 }
                 catch(Exception e) 
                 {	        
