@@ -258,78 +258,83 @@ namespace ParseFile
 				new FileStream(filename, FileMode.Create, FileAccess.ReadWrite,FileShare.ReadWrite);
 			// Construct a BinaryWriter encapsulating the FileStream object.
 			BinaryWriter fileWriter = new BinaryWriter(fileStream);
-			WriteFileVersion(fileWriter);			
-			
-			fileWriter.Write((byte)0x45);//# Ink class header
-			fileWriter.Write((byte)0x48);//# NoteInk
-			
-			//book attributes
-			AddAppInfoStrI(fileWriter, "attributes", 
-						   ((CAttributes)theBook).GetAllAttrs(), true);
-
-			for (int page = 0; page < numPages; page++) 
+			try
 			{
-				CPage aPage = theBook.GetPage(page);
-				Size size = aPage.Size;
-				ArrayList strokes = aPage.GetStrokes();
-				// The background colour is passed as 0, so the colour attribute is never written.
-				AddPageHeader(fileWriter, aPage.Id, size.Width, size.Height, 0);
-				String allAttributesPageHeader = ((CAttributes)aPage).GetAllAttrs();
-				AddAppInfoStrI(fileWriter, "attributes",
-								((CAttributes)aPage).GetAllAttrs(), true);
-				
-				if (aPage.IsCopy)
+				WriteFileVersion(fileWriter);			
+			
+				fileWriter.Write((byte)0x45);//# Ink class header
+				fileWriter.Write((byte)0x48);//# NoteInk
+			
+				//book attributes
+				AddAppInfoStrI(fileWriter, "attributes", 
+							   ((CAttributes)theBook).GetAllAttrs(), true);
+
+				for (int page = 0; page < numPages; page++) 
 				{
-					AddAppInfoStrI(fileWriter, "iscopy", "true", true);
+					CPage aPage = theBook.GetPage(page);
+					Size size = aPage.Size;
+					ArrayList strokes = aPage.GetStrokes();
+					// The background colour is passed as 0, so the colour attribute is never written.
+					AddPageHeader(fileWriter, aPage.Id, size.Width, size.Height, 0);
+					String allAttributesPageHeader = ((CAttributes)aPage).GetAllAttrs();
+					AddAppInfoStrI(fileWriter, "attributes",
+									((CAttributes)aPage).GetAllAttrs(), true);
+				
+					if (aPage.IsCopy)
+					{
+						AddAppInfoStrI(fileWriter, "iscopy", "true", true);
+					}
+					else
+					{
+						AddAppInfoStrI(fileWriter, "iscopy", "false", true);
+					}
+
+					// Only negative bounds become offsets. Strokes that lie entirely in positive space
+					// are encoded without a shift, and the shorter 0x4A form is used.
+					float startX = aPage.Bounds.Left >= 0.0f ? 0.0f : aPage.Bounds.Left;
+					float startY = aPage.Bounds.Top >= 0.0f ? 0.0f : aPage.Bounds.Top;
+
+					MemoryStream stfStream = new MemoryStream(1024);
+					BinaryWriter stfWriter = new BinaryWriter(stfStream);
+					MemoryStream styloStream = new MemoryStream(64);
+					BinaryWriter styloWriter = new BinaryWriter(styloStream);
+
+					StfEncoder1_0 encoder = new StfEncoder1_0();
+					encoder.Encode(stfWriter, styloWriter, strokes, startX, startY);
+					// Position gives the number of bytes written. GetBuffer can be longer than that,
+					// so only this many bytes are copied.
+					long stfLen = stfWriter.BaseStream.Position;
+					byte[] stfData = new byte[stfLen];
+					Buffer.BlockCopy(stfStream.GetBuffer(), 0, stfData, 0, (int)stfLen);
+				
+					long styloLen = styloWriter.BaseStream.Position;
+					byte[] styloData = new byte[styloLen];
+					Buffer.BlockCopy(styloStream.GetBuffer(), 0, styloData, 0, (int)styloLen);
+
+					stfWriter.Close();
+					styloWriter.Close();
+
+					stfStream.Close();
+					styloStream.Close();
+				
+					// The stylus block must precede the stroke block within each page, and the single
+					// 0x01 that follows ends the page.
+					this.AddStylo(fileWriter, styloData, (int)styloLen);
+					this.AddStf(fileWriter, stfData, (int)stfLen, startX, startY);
+				
+					fileWriter.Write((byte)0x01);
 				}
-				else
-				{
-					AddAppInfoStrI(fileWriter, "iscopy", "false", true);
-				}
 
-				// Only negative bounds become offsets. Strokes that lie entirely in positive space
-				// are encoded without a shift, and the shorter 0x4A form is used.
-				float startX = aPage.Bounds.Left >= 0.0f ? 0.0f : aPage.Bounds.Left;
-				float startY = aPage.Bounds.Top >= 0.0f ? 0.0f : aPage.Bounds.Top;
-
-				MemoryStream stfStream = new MemoryStream(1024);
-				BinaryWriter stfWriter = new BinaryWriter(stfStream);
-				MemoryStream styloStream = new MemoryStream(64);
-				BinaryWriter styloWriter = new BinaryWriter(styloStream);
-
-				StfEncoder1_0 encoder = new StfEncoder1_0();
-				encoder.Encode(stfWriter, styloWriter, strokes, startX, startY);
-				// Position gives the number of bytes written. GetBuffer can be longer than that,
-				// so only this many bytes are copied.
-				long stfLen = stfWriter.BaseStream.Position;
-				byte[] stfData = new byte[stfLen];
-				Buffer.BlockCopy(stfStream.GetBuffer(), 0, stfData, 0, (int)stfLen);
-				
-				long styloLen = styloWriter.BaseStream.Position;
-				byte[] styloData = new byte[styloLen];
-				Buffer.BlockCopy(styloStream.GetBuffer(), 0, styloData, 0, (int)styloLen);
-
-				stfWriter.Close();
-				styloWriter.Close();
-
-				stfStream.Close();
-				styloStream.Close();
-				
-				// The stylus block must precede the stroke block within each page, and the single
-				// 0x01 that follows ends the page.
-				this.AddStylo(fileWriter, styloData, (int)styloLen);
-				this.AddStf(fileWriter, stfData, (int)stfLen, startX, startY);
-				
+				//# two for the file terminator
+				fileWriter.Write((byte)0x01);
 				fileWriter.Write((byte)0x01);
 			}
-
-			//# two for the file terminator
-			fileWriter.Write((byte)0x01);
-			fileWriter.Write((byte)0x01);
-
-			// Close the writer and underlying file.
-			fileWriter.Close();
-			fileStream.Close();
+			finally
+			{
+				// Close the writer and underlying file.
+				fileWriter.Close();
+				fileStream.Close();
+			}
 
 			return 0;
 		}
