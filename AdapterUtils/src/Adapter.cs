@@ -143,18 +143,13 @@ namespace AdapterUtils
 		/// <returns></returns>
 		public DialogResult SendToDlg(ref int selection, ref int activationMode, ref int pictureFormat, bool showDialog) 
 		{
-			object sel = selection;
-			object am = activationMode;
-			object pict = pictureFormat;
-
 			Type t = adapter.GetType();
 			// The lookup goes by name alone, so a type with more than one SendToDlg overload makes
 			// GetMethod throw an ambiguous match exception.
 			MethodInfo mi = t.GetMethod("SendToDlg");
 
-			object[] args = new object[]{sel, am, pict, showDialog};
-			// Any ref values set by the adapter land in args, not in sel, am or pict, which are
-			// boxed copies taken before the call.
+			object[] args = new object[]{selection, activationMode, pictureFormat, showDialog};
+			// Any ref values set by the adapter land in args.
 			DialogResult val = (DialogResult)mi.Invoke(adapter, args);
 
 			// Read back from args, so the values the adapter set are handed back.
@@ -192,12 +187,8 @@ namespace AdapterUtils
 			// so a force of 100 draws with alpha 150, and anything from 205 up is capped at 255.
 			forceAdjustment = 0x32;
 			boundsOffset = 2;
-			Color color = new Color();
-			Color dim = new Color();
-			dim = Color.FromArgb(50, Color.Red.R, Color.Red.G, Color.Red.B);
-			color = Color.Red;
-			selectPenFat = new Pen(dim, 3.0F);
-			selectPen = new Pen(color, 1.0F);
+			selectPenFat = new Pen(Color.FromArgb(50, Color.Red), 3.0F);
+			selectPen = new Pen(Color.Red, 1.0F);
 			DimmedColor = Color.LightGray;
 		}
 
@@ -350,7 +341,7 @@ namespace AdapterUtils
 			// A scale above 1 means the page is smaller than the target; it is capped at 1, so the
 			// drawing never grows.
 			if(scale>1) scale = 1;
-			Bitmap oldBmp = CreateBMP(page,(float)scale,PageRender.DrawStyle.Normal,false);
+			Bitmap oldBmp = CreateBMP(page,scale,PageRender.DrawStyle.Normal,false);
 			Bitmap newBmp = new Bitmap(size.Width, size.Height);
 			Graphics g = Graphics.FromImage(newBmp);
 			g.FillRectangle(Brushes.White,0,0,size.Width,size.Height);
@@ -566,7 +557,7 @@ namespace AdapterUtils
 			{
 				// compensate for the fact that force is quite light
 				int i= force+forceAdjustment;
-				i = Math.Min(i,(int)255);
+				i = Math.Min(i,255);
 				force = (byte)i;
 			}
 			else

@@ -127,8 +127,7 @@ namespace AdapterUtils
 			{
 				// Needs a public parameterless constructor; a failure returns null and the type is
 				// skipped.
-				object o = Activator.CreateInstance(type,new object[0],null); 
-				return o;
+				return Activator.CreateInstance(type,new object[0],null);
 			}
 			catch(Exception) 
 			{
