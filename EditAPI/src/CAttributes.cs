@@ -72,14 +72,14 @@ namespace EditAPI
 		 */
 		public void SetAllAttrs (string sAttrs)
 		{
-			char[] track1 = new char[] {';'};
-			string[] parts = sAttrs.Split(track1);
+			char[] entrySeparator = new char[] {';'};
+			string[] parts = sAttrs.Split(entrySeparator);
 			foreach (string oneAttr in parts)
 			{
-				char[] track2 = new char[] {','};
+				char[] valueSeparator = new char[] {','};
 				// Split at the first comma alone, so a value keeps its own commas; an entry
 				// without a comma gets an empty value.
-				string[] attrs = oneAttr.Split (track2, 2);
+				string[] attrs = oneAttr.Split (valueSeparator, 2);
 				if (attrs[0] != String.Empty)
 					AddAttribute (attrs[0], attrs.Length > 1 ? attrs[1] : String.Empty);
 			}

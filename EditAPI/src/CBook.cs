@@ -324,8 +324,7 @@ namespace EditAPI
 				pageRef.AddStroke(stroke.Clone());
 			}	
 		
-			curInd = -1;
-			return curInd;
+			return -1;
 		}
 	
 		public int AddServicePage (CPage page)

@@ -120,8 +120,7 @@ namespace EditAPI
 		{
 			get 
 			{
-				int index = book.GetPageIndex(this);
-				return index;
+				return book.GetPageIndex(this);
 			}
 		}
 
@@ -197,7 +196,6 @@ namespace EditAPI
 			int index = strokes.IndexOf (stroke);
 			// check that stroke exists
 			if (index == -1) return;
-			CStroke removedStroke = (CStroke)strokes[index];
 			strokes.Remove (stroke);
 		
 			recalcNeeded = true;
@@ -262,7 +260,7 @@ namespace EditAPI
 		 */
 		public ArrayList GetStrokes ()
 		{
-			return (ArrayList)this.strokes;
+			return this.strokes;
 		}
 
 		/**
