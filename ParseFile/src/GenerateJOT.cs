@@ -78,8 +78,8 @@ namespace ParseFile
 		/// </summary>
 		public void WriteStringToStream(BinaryWriter fileWriter, String aString)
 		{
-			Encoding ascii = Encoding.UTF8;
-			byte[] encodedBytes = ascii.GetBytes(aString);
+			Encoding utf8 = Encoding.UTF8;
+			byte[] encodedBytes = utf8.GetBytes(aString);
 			int len;
 			// The scan stops at the first embedded zero or at the last byte, whichever comes
 			// first.
@@ -267,7 +267,7 @@ namespace ParseFile
 			
 				//book attributes
 				AddAppInfoStrI(fileWriter, "attributes", 
-							   ((CAttributes)theBook).GetAllAttrs(), true);
+							   theBook.GetAllAttrs(), true);
 
 				for (int page = 0; page < numPages; page++) 
 				{
@@ -276,9 +276,8 @@ namespace ParseFile
 					ArrayList strokes = aPage.GetStrokes();
 					// The background colour is passed as 0, so the colour attribute is never written.
 					AddPageHeader(fileWriter, aPage.Id, size.Width, size.Height, 0);
-					String allAttributesPageHeader = ((CAttributes)aPage).GetAllAttrs();
 					AddAppInfoStrI(fileWriter, "attributes",
-									((CAttributes)aPage).GetAllAttrs(), true);
+									aPage.GetAllAttrs(), true);
 				
 					if (aPage.IsCopy)
 					{

@@ -22,25 +22,25 @@ namespace ParseFile
 			int numBitsPerStep = 0;
 			int leftValue = 0;
 			int currentIndex = 0;
-			byte[] tree_;
+			byte[] encodeTree;
 			if (tree == "gaubHeaderEncodeTree")	
-				tree_ = HuffmanTreeContainer_1_0.headerEncodeTree();
+				encodeTree = HuffmanTreeContainer_1_0.headerEncodeTree();
 			else if (tree == "gaubXYHeaderEncodeTree")			
-				tree_ = HuffmanTreeContainer_1_0.xyHeaderEncodeTree(); 
+				encodeTree = HuffmanTreeContainer_1_0.xyHeaderEncodeTree(); 
 			else if(tree == "gaubCNHeaderEncodeTree")
-				tree_ = HuffmanTreeContainer_1_0.cnHeaderEncodeTree();  
+				encodeTree = HuffmanTreeContainer_1_0.cnHeaderEncodeTree();  
 			else if(tree == "gaubDefaultEncodeTree")
-				tree_ = HuffmanTreeContainer_1_0.defEncodeTree();    
+				encodeTree = HuffmanTreeContainer_1_0.defEncodeTree();    
 			else if(tree == "gaubForceEncodeTree")
-				tree_ = HuffmanTreeContainer_1_0.forceEncodeTree();     
+				encodeTree = HuffmanTreeContainer_1_0.forceEncodeTree();     
 			else if(tree == "gaubFFirstEncodeTree")
-				tree_ = HuffmanTreeContainer_1_0.ffirstEncodeTree();    
+				encodeTree = HuffmanTreeContainer_1_0.ffirstEncodeTree();    
 			else if(tree == "gaubTimeEncodeTree")
-				tree_ = HuffmanTreeContainer_1_0.timeEncodeTree();      
+				encodeTree = HuffmanTreeContainer_1_0.timeEncodeTree();      
 			else if(tree == "gaubXEncodeTree")
-				tree_ = HuffmanTreeContainer_1_0.xEncodeTree();  
+				encodeTree = HuffmanTreeContainer_1_0.xEncodeTree();  
 			else 			
-				tree_ = HuffmanTreeContainer_1_0.yEncodeTree();            
+				encodeTree = HuffmanTreeContainer_1_0.yEncodeTree();            
 				
 			if (iubValue > 0xFF) 
 			{				
@@ -50,17 +50,17 @@ namespace ParseFile
 			// The tree starts with the bytes per entry and then the lowest value of the first
 			// range. Each range is then laid out as its upper bound followed by fixed-size
 			// entries.
-			numBitsPerStep = (int) (tree_[currentIndex] & 0xFF);
+			numBitsPerStep = encodeTree[currentIndex] & 0xFF;
 			currentIndex++;
-			leftValue = (int) (tree_[currentIndex] & 0xFF);
+			leftValue = encodeTree[currentIndex] & 0xFF;
 			currentIndex++;
-			while (iubValue > (int) (tree_[currentIndex] & 0xFF)) 
+			while (iubValue > (encodeTree[currentIndex] & 0xFF)) 
 			{
 				// Skips one range, which is its entries plus its bound byte, and then reads the
 				// next range's lower value.
-				currentIndex += ((int)(tree_[currentIndex] & 0xFF) - leftValue + 1) * 
-					(int)numBitsPerStep + 1;
-				leftValue = (int)(tree_[currentIndex] & 0xFF);
+				currentIndex += ((encodeTree[currentIndex] & 0xFF) - leftValue + 1) * 
+					numBitsPerStep + 1;
+				leftValue = encodeTree[currentIndex] & 0xFF;
 				currentIndex++;
 			}			
 			if (leftValue > iubValue) 
@@ -69,18 +69,18 @@ namespace ParseFile
 			} 
 			else 
 			{
-				currentIndex += ((int) iubValue - leftValue) * 
-					(int)numBitsPerStep + 1;
+				currentIndex += (iubValue - leftValue) * 
+					numBitsPerStep + 1;
 				// Each entry holds code bytes followed by one length byte, so one fewer byte than
 				// the step is gathered into the code.
 				numBitsPerStep--;
 				for (; numBitsPerStep > 0; numBitsPerStep--) 
 				{
 					encodedValue = (encodedValue << 8) | 
-						(int) (tree_[currentIndex] & 0xFF);
+						(encodeTree[currentIndex] & 0xFF);
 					currentIndex++;				
 				}
-				length = (int)(tree_[currentIndex] & 0xFF);
+				length = encodeTree[currentIndex] & 0xFF;
 			}
 			return length;            
 		}
@@ -154,12 +154,12 @@ namespace ParseFile
 				numBitsPerStep = decodeTree[treeIndex] - lastNumBitsPerStep;
 				lastNumBitsPerStep = decodeTree[treeIndex];
 								
-				lowValue <<= (int) numBitsPerStep;
+				lowValue <<= numBitsPerStep;
 				lowValue += decodeTree[treeIndex+1] + 1;
 
-				bitStream.setBitFieldSize((int) numBitsPerStep);
+				bitStream.setBitFieldSize(numBitsPerStep);
 				inputBits=input.readBitField();
-				highValue <<= (int) numBitsPerStep;
+				highValue <<= numBitsPerStep;
 				highValue += (int) inputBits;
 				
 				numBitsPerStep = decodeTree[treeIndex+1] + 3;
@@ -177,7 +177,7 @@ namespace ParseFile
 		/// </summary>
 		public BitStreamInputStream getBitStream() 
 		{
-			bitStream.setBitFieldSize((int) 8);
+			bitStream.setBitFieldSize(8);
 			return bitStream;
 		}
 
