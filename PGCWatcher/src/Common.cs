@@ -212,7 +212,7 @@ namespace PGCWatcher
 			get
 			{				
 				// Only a value of exactly 1 counts as on. Any other number counts as off.
-				if ((int)this.GetRegValue(subKey+"", "Enable", 0) == 1)
+				if ((int)this.GetRegValue(subKey, "Enable", 0) == 1)
 					return true;
 				return false;
 			}
@@ -226,7 +226,7 @@ namespace PGCWatcher
 			get
 			{				
 				// Unlike the other flags, LocalProcess counts as on when the value is absent.
-				if ((int)this.GetRegValue(subKey+"", "LocalProcess", 1) == 1)
+				if ((int)this.GetRegValue(subKey, "LocalProcess", 1) == 1)
 					return true;
 				return false;
 			}
@@ -239,7 +239,7 @@ namespace PGCWatcher
 		{
 			get
 			{				
-				if ((int)this.GetRegValue(subKey+"", "HttpPost", 0) == 1)
+				if ((int)this.GetRegValue(subKey, "HttpPost", 0) == 1)
 					return true;
 				return false;
 			}
@@ -252,7 +252,7 @@ namespace PGCWatcher
 		{
 			get
 			{
-				return (string)GetRegValue(subKey+"", "PostUrl", "");
+				return (string)GetRegValue(subKey, "PostUrl", "");
 			}
 		}
 
@@ -279,7 +279,7 @@ namespace PGCWatcher
 			{				
 				// This flag is inverted: NoDeletePgc = 1 makes DelPgc false. When the value is
 				// absent, files are deleted.
-				if ((int)this.GetRegValue(subKey+"", "NoDeletePgc", 0) == 1)
+				if ((int)this.GetRegValue(subKey, "NoDeletePgc", 0) == 1)
 					return false;
 				return true;
 			}

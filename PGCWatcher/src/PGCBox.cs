@@ -118,7 +118,7 @@ namespace PGCWatcher
 					byte[] responseBuffer;
 					
 					// レスポンスストリーム
-					Stream reqHdrStream = res.GetResponseStream();
+					Stream resStream = res.GetResponseStream();
 					// HTTPレスポンスヘッダ
 					WebHeaderCollection whc = res.Headers;
 				
@@ -127,12 +127,12 @@ namespace PGCWatcher
 					{
 						// The whole body is buffered before the header is examined, since it holds
 						// either the file content or a message text.
-						reqHdrStream.CopyTo(responseStream);
+						resStream.CopyTo(responseStream);
 						responseBuffer = responseStream.ToArray();
 					}
 					// The body is read whole, so the response is done with before the file is
 					// written or a message shown.
-					reqHdrStream.Close();
+					resStream.Close();
 					res.Close();
 
 					// ヘッダを読み込む
@@ -160,10 +160,10 @@ namespace PGCWatcher
 						string fileName = common.WatchDir + DateTime.Now.Ticks.ToString()
 											+ "_" + Path.GetFileNameWithoutExtension(pgcName) + ".pgc";
 						// 作成するのはローカルファイル
-						using (FileStream db = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+						using (FileStream pgcStream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
 						{
 							// ファイルに書き込む
-							db.Write(responseBuffer, 0, responseBuffer.Length);
+							pgcStream.Write(responseBuffer, 0, responseBuffer.Length);
 						}
 																			
 						common.DebugOutput("PGCBox:DownloadPGC:Download ok. file name = " + fileName) ;

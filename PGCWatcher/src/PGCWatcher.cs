@@ -58,10 +58,10 @@ namespace PGCWatcher {
 							// name starts with this one is also checked.
 							if (name.StartsWith(appName)) {
 								
-								object[] args2 = new Object[2];
+								object[] ownerArgs = new Object[2];
 								// GetOwner fills the first slot with the owning user name.
-								item.InvokeMethod("GetOwner",args2);							
-								string userName=(string)args2[0];
+								item.InvokeMethod("GetOwner",ownerArgs);							
+								string userName=(string)ownerArgs[0];
 								
 								if (!pid.Equals(procId.ToString())) {
 

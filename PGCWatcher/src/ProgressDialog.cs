@@ -868,7 +868,7 @@ namespace PGCWatcher
 						}
 					}
 
-					if((int)winRegKey.GetValue("Left",0) != (int)0)
+					if((int)winRegKey.GetValue("Left",0) != 0)
 					{
 						Left = (int)winRegKey.GetValue("Left");
 						if((int)winRegKey.GetValue("Right", 0) != 0)
